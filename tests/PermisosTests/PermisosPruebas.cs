@@ -54,6 +54,7 @@ namespace PermisosTests
         public void PerfilDeUsuario()
         {
             Assert.True(cPermisos.PerfilDeUsuario(sCadena, "CAJERO", 3, false));
+            Assert.False(cPermisos.PerfilDeUsuario(sCadena, "CAJERO", 5, false));
             Assert.False(cPermisos.PerfilDeUsuario(sCadena, "NOEXISTE", 3, false));
         }
 

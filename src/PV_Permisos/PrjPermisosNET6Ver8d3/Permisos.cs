@@ -68,9 +68,10 @@ namespace PS_PermisosNET
         public bool PerfilDeUsuario(String CadenaDeConexion, String CodigoDeUsuario, byte CodigoPerfilUsuario, bool MostrarMensajes)
         {
             bool PerfilDeUsuario = false;
+            byte iPerfilDelUsuario = 0;
             bMostrarMensajes = MostrarMensajes;
             sCodigoDeUsuario = CodigoDeUsuario;
-            PerfilDeUsuario = ObtenerPerfilDeUsuario(ref CodigoPerfilUsuario,CadenaDeConexion);
+            PerfilDeUsuario = ObtenerPerfilDeUsuario(ref iPerfilDelUsuario,CadenaDeConexion) && iPerfilDelUsuario == CodigoPerfilUsuario;
             return PerfilDeUsuario;
         }
 
