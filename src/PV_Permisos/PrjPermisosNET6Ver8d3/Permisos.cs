@@ -23,6 +23,14 @@ namespace PS_PermisosNET
         private PSProyectos psProyectoActual;
         private OpcionesDeAutorizacion psOpcionAutorizacion;
         /// <summary>
+        /// Crea la clase con los valores iniciales (se deben mostrar los mensajes)
+        /// </summary>
+        public Permisos()
+        {
+            Class_Initialize();
+        }
+
+        /// <summary>
         /// Inicializa la clase indicando que se deben mostrar los mensajes
         /// </summary>
         private void Class_Initialize()
