@@ -36,6 +36,9 @@ namespace PermisosTests
             }
         }
 
+        /// <summary>
+        /// Encuentra al usuario por su contraseña 2 y no encuentra una contraseña ajena
+        /// </summary>
         [Fact]
         public void CodigoDeUsuarioPorPassword()
         {
@@ -43,6 +46,9 @@ namespace PermisosTests
             Assert.Equal("", cPermisos.CodigoDeUsuarioPorPassword(sCadena, "otra", 2, false));
         }
 
+        /// <summary>
+        /// Acepta la contraseña 1 del usuario y rechaza otra
+        /// </summary>
         [Fact]
         public void ValidarUsuarioContrasena()
         {
@@ -50,6 +56,9 @@ namespace PermisosTests
             Assert.False(cPermisos.ValidarUsuarioContrasena(sCadena, 1, "CAJERO", "cajero", false));
         }
 
+        /// <summary>
+        /// Acepta sólo el perfil guardado del usuario y rechaza a un usuario que no existe
+        /// </summary>
         [Fact]
         public void PerfilDeUsuario()
         {
@@ -58,6 +67,9 @@ namespace PermisosTests
             Assert.False(cPermisos.PerfilDeUsuario(sCadena, "NOEXISTE", 3, false));
         }
 
+        /// <summary>
+        /// Acepta a un usuario existente y rechaza uno que no existe sin mostrar mensajes (la llamada anterior los apagó)
+        /// </summary>
         [Fact]
         public void PerfilPermitido()
         {
@@ -66,6 +78,9 @@ namespace PermisosTests
             Assert.False(cPermisos.PerfilPermitido(false, "NOEXISTE", sCadena));
         }
 
+        /// <summary>
+        /// Permite la opción del menú que tiene el usuario y rechaza otra
+        /// </summary>
         [Fact]
         public void AccesoUsuario()
         {
@@ -73,6 +88,9 @@ namespace PermisosTests
             Assert.False(cPermisos.AccesoUsuario(sCadena, false, Permisos.PSProyectos.PuntoDeVenta, "Compras", "CAJERO", false));
         }
 
+        /// <summary>
+        /// Permite la opción al usuario de la contraseña, guarda su código y rechaza una contraseña ajena
+        /// </summary>
         [Fact]
         public void AccesoPassword()
         {
@@ -81,6 +99,9 @@ namespace PermisosTests
             Assert.False(cPermisos.AccesoPassword(sCadena, false, Permisos.PSProyectos.PuntoDeVenta, "Ventas", "otra", false));
         }
 
+        /// <summary>
+        /// Permite la autorización que da el perfil y rechaza la que no da
+        /// </summary>
         [Fact]
         public void AutorizacionUsuario()
         {
@@ -88,6 +109,9 @@ namespace PermisosTests
             Assert.False(cPermisos.AutorizacionUsuario(sCadena, false, Permisos.OpcionesDeAutorizacion.PV_AplicarDescuentoVenta, "CAJERO", false));
         }
 
+        /// <summary>
+        /// Permite la autorización al usuario de la contraseña y rechaza una contraseña ajena
+        /// </summary>
         [Fact]
         public void AutorizacionPassword()
         {
@@ -95,6 +119,9 @@ namespace PermisosTests
             Assert.False(cPermisos.AutorizacionPassword(sCadena, false, Permisos.OpcionesDeAutorizacion.PV_ReimprimirNotaVenta, "otra", false));
         }
 
+        /// <summary>
+        /// Una opción centralizada se permite al usuario matriz (perfil 0) y se rechaza a otro
+        /// </summary>
         [Fact]
         public void PermisoOpcionCentralizada()
         {
@@ -102,6 +129,9 @@ namespace PermisosTests
             Assert.False(cPermisos.PermisoOpcionCentralizada(sCadena, sCadena, Permisos.OpcionesCentralizadas.Usuarios, "CAJERO", false));
         }
 
+        /// <summary>
+        /// Una opción sin centralizar, o sin cadena de dependencia, se permite a cualquier usuario
+        /// </summary>
         [Fact]
         public void OpcionSinCentralizarOSinDependenciaSePermite()
         {
@@ -109,6 +139,9 @@ namespace PermisosTests
             Assert.True(cPermisos.PermisoOpcionCentralizada(sCadena, "", Permisos.OpcionesCentralizadas.Usuarios, "CAJERO", false));
         }
 
+        /// <summary>
+        /// Un usuario con estatus 8 o 9 se rechaza
+        /// </summary>
         [Fact]
         public void UsuarioConEstatus8o9SeRechaza()
         {
@@ -116,18 +149,27 @@ namespace PermisosTests
             Assert.False(cPermisos.ValidarUsuarioContrasena(sCadena, 1, "BAJA9", "baja", false));
         }
 
+        /// <summary>
+        /// Una contraseña guardada de 10 caracteres o menos se compara como texto
+        /// </summary>
         [Fact]
         public void PasswordDe10CaracteresOMenosSeComparaComoTexto()
         {
             Assert.True(cPermisos.ValidarUsuarioContrasena(sCadena, 1, "PLANO", "plano", false));
         }
 
+        /// <summary>
+        /// Un proyecto sin tabla de menús (Concentrador) se rechaza
+        /// </summary>
         [Fact]
         public void ProyectoSinTablaDeMenusSeRechaza()
         {
             Assert.False(cPermisos.AccesoUsuario(sCadena, false, Permisos.PSProyectos.Concentrador, "Ventas", "CAJERO", false));
         }
 
+        /// <summary>
+        /// Un código de usuario con apóstrofo se busca sin romper la sentencia SQL
+        /// </summary>
         [Fact]
         public void CodigoConApostrofeNoRompeSQL()
         {
