@@ -1,4 +1,5 @@
 using System.Data.Odbc;
+using PS_Conexiones;
 using PS_PermisosNET;
 using PSRegistros;
 using Xunit;
@@ -174,6 +175,17 @@ namespace PermisosTests
         public void CodigoConApostrofeNoRompeSQL()
         {
             Assert.True(cPermisos.AccesoUsuario(sCadena, false, Permisos.PSProyectos.PuntoDeVenta, "Ventas", "O'NEIL", false));
+        }
+
+        /// <summary>
+        /// Una cadena de SQL Server que no tiene las seis partes se usa tal como se recibió
+        /// </summary>
+        [Fact]
+        public void CadenaDeSQLServerSinSeisPartesSeConserva()
+        {
+            const string sCadenaSQLServer = "Server=localhost;Database=ps_permisos;Integrated Security=True;Connect Timeout=1";
+            Conexiones.Conexion(sCadenaSQLServer);
+            Assert.Equal(sCadenaSQLServer, Conexiones.sCadenaDeConexionGlobal);
         }
     }
 }

@@ -672,7 +672,7 @@ namespace PS_Conexiones
                     sCreaCadenaDeConexion = "Server=" + sStrDataSource + ";" + sStrInitialCatalog + ";Persist Security Info=False;" + sUserID + ";Password=" + sPassword + ";";
                 }
                 else
-                    sCreaCadenaDeConexion = "Server=" + sStrDataSource + ";" + sStrInitialCatalog + ";Trusted_Connection=Yes;";
+                    sCreaCadenaDeConexion = sCadenaDeConexion;
                 sCadenaDeConexion = sCreaCadenaDeConexion;
             }
             try
