@@ -57,12 +57,10 @@ namespace PS_PermisosNET
         /// <returns>Regresa el código del usuario encontrado</returns>
         public string CodigoDeUsuarioPorPassword(string CadenaDeConexion, string PasswordDeUsuario, byte NumeroDePassword, bool MostrarMensajes)
         {
-            string instance = "";
             bMostrarMensajes = MostrarMensajes;
             sPasswordDelUsuario = PasswordDeUsuario;
             iNumeroPasswordCompara = NumeroDePassword;
-            instance = ObtenerCodigoDeUsuario(CadenaDeConexion);
-            return instance;
+            return ObtenerCodigoDeUsuario(CadenaDeConexion);
         }
 
         /// <summary>
