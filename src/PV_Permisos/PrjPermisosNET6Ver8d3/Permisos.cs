@@ -116,8 +116,8 @@ namespace PS_PermisosNET
         {
             bool ValidarUsuarioContrasena = false;
             bool Valida = false;
-            String sPasswordCifradoTemporal = "";
-            String iPasswordUsuariosTemporal = "";
+            String sPasswordDescifradoTemporal = "";
+            String sPasswordGuardadoTemporal = "";
 
             bMostrarMensajes = false;
             iNumeroPasswordCompara = CodigoDePassword;
@@ -131,7 +131,7 @@ namespace PS_PermisosNET
                 Reg.Read();
                 if (Convert.ToString(Reg.GetValue(1)) != null)
                 {
-                    iPasswordUsuariosTemporal = Reg.GetValue(1).ToString() ?? "";
+                    sPasswordGuardadoTemporal = Reg.GetValue(1).ToString() ?? "";
                     Valida = true;
                 }
             }
@@ -140,8 +140,8 @@ namespace PS_PermisosNET
             {
                 if (EstatusValido(CadenaDeConexion))
                 {
-                    sPasswordCifradoTemporal = Encadenar(false, iPasswordUsuariosTemporal);
-                    if (sPasswordCifradoTemporal == sPasswordDelUsuario)
+                    sPasswordDescifradoTemporal = Encadenar(false, sPasswordGuardadoTemporal);
+                    if (sPasswordDescifradoTemporal == sPasswordDelUsuario)
                         ValidarUsuarioContrasena = true;
                     else if (MostrarMensajes)
                         _ = MessageBox.Show("Contraseña incorrecta", "Información", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
