@@ -339,41 +339,41 @@ namespace PS_PermisosNET
         /// <returns>Booleano indicando si el usuario puede o no acceder a la sección</returns>
         private bool PermisoAcceso(String Cadena)
         {
-            string sCampoPerfilBD;
+            string sTablaMenusBD;
             DbDataReader Reg;
             bool PermisoAcceso = false;
             DbConnection con;
             switch (psProyectoActual)
             {
                 case PSProyectos.PuntoDeVenta:
-                    sCampoPerfilBD = "tblMenusPV";
+                    sTablaMenusBD = "tblMenusPV";
                     break;
                 case PSProyectos.Restaurantes:
-                    sCampoPerfilBD = "tblMenusFF";
+                    sTablaMenusBD = "tblMenusFF";
                     break;
                 case PSProyectos.Compras_Presupuestos:
-                    sCampoPerfilBD = "tblMenusCP";
+                    sTablaMenusBD = "tblMenusCP";
                     break;
                 case PSProyectos.Gastos_Tesoreria:
-                    sCampoPerfilBD = "tblMenusGT";
+                    sTablaMenusBD = "tblMenusGT";
                     break;
                 case PSProyectos.Liquidaciones:
-                    sCampoPerfilBD = "tblMenusVR";
+                    sTablaMenusBD = "tblMenusVR";
                     break;
                 case PSProyectos.EntregaDomicilio:
-                    sCampoPerfilBD = "tblMenusED";
+                    sTablaMenusBD = "tblMenusED";
                     break;
                 case PSProyectos.ConsultorioAnexo:
-                    sCampoPerfilBD = "tblMenusCA";
+                    sTablaMenusBD = "tblMenusCA";
                     break;
                 default:
-                    sCampoPerfilBD = "";
+                    sTablaMenusBD = "";
                     break;
             }
-            if (sCampoPerfilBD.Length == 0)
+            if (sTablaMenusBD.Length == 0)
                 return false;
             con = Conexiones.Conexion(Cadena);
-            Reg = Conexiones.DevuelveDataReader(con, "SELECT * FROM " + sCampoPerfilBD + " WHERE NOMBRE_OPCION='" + TextoSQL(sNombreOpcionMenu) + "' AND COD_USUARIO='" + TextoSQL(sCodigoDeUsuario) + "';");
+            Reg = Conexiones.DevuelveDataReader(con, "SELECT * FROM " + sTablaMenusBD + " WHERE NOMBRE_OPCION='" + TextoSQL(sNombreOpcionMenu) + "' AND COD_USUARIO='" + TextoSQL(sCodigoDeUsuario) + "';");
             if (Reg.HasRows)
                 PermisoAcceso = true;
             con.Close();
